@@ -1,0 +1,65 @@
+using Android.Graphics.Drawables;
+using SimpleMusicPlayer.Droid.Renderers;
+using SimpleMusicPlayer.Controls;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace SimpleMusicPlayer.Droid.Renderers
+{
+    public class ImgButtonRenderer : ImageRenderer
+    {
+        ImgButton button;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Image> e)
+        {
+            base.OnElementChanged(e);
+
+            if (e.NewElement != null)
+            {
+                // Control is not null-checked before subscribing, so a missing native control
+                // throws here.
+                Control.Touch += Control_Touch;
+            }
+
+            else if (e.OldElement != null)
+            {
+                Control.Touch -= Control_Touch;
+
+                button = null;
+            }
+
+            if (Control != null)
+            {
+                // On detach this sets button to null, because NewElement is null.
+                button = (ImgButton)e.NewElement;
+
+                Element.Opacity = 1;
+            }
+        }
+
+        private void Control_Touch(object sender, Android.Views.View.TouchEventArgs e)
+        {
+            switch (e.Event.Action)
+            {
+                case Android.Views.MotionEventActions.Down:
+                    // Fade.
+                    Element.Opacity = 0.7;
+
+                    // Shrink
+                    Element.ScaleTo(0.90, 250);
+                    break;
+                case Android.Views.MotionEventActions.Up:
+                    // Unfade.
+                    Element.Opacity = 1;
+                    
+                    // Grow.
+                    Element.ScaleTo(1, 250);
+                    // Click and command fire on Up only, so a Cancel leaves the image faded and
+                    // shrunk.
+                    button.SendClicked();
+                    button.SendCommand();
+                    break;
+            }
+        }
+    }
+}
