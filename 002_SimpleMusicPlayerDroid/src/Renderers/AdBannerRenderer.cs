@@ -2,7 +2,6 @@ using Android.Gms.Ads;
 using Android.Runtime;
 using Android.Widget;
 using SimpleMusicPlayer.Droid.Renderers;
-using SimpleMusicPlayer.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Util;
@@ -27,7 +26,7 @@ namespace SimpleMusicPlayer.Droid.Renderers
                 // a NullReferenceException. An unknown size falls back to the standard banner.
                 switch ((Element as Controls.AdBanner).Size)
                 {
-                    case Controls.AdBanner.Sizes.Banner:
+                    case Controls.AdBanner.Sizes.Standardbanner:
                         adView.AdSize = AdSize.Banner;
                         break;
                     case Controls.AdBanner.Sizes.LargeBanner:
@@ -42,7 +41,7 @@ namespace SimpleMusicPlayer.Droid.Renderers
                     case Controls.AdBanner.Sizes.Leaderboard:
                         adView.AdSize = AdSize.Leaderboard;
                         break;
-                    case Controls.AdBanner.Sizes.SmartBanner:
+                    case Controls.AdBanner.Sizes.SmartBannerPortrait:
                         adView.AdSize = AdSize.SmartBanner;
                         break;
                     default:

@@ -1,6 +1,7 @@
 using Android.Graphics.Drawables;
 using SimpleMusicPlayer.Droid.Renderers;
 using SimpleMusicPlayer.Controls;
+using ImageButton = SimpleMusicPlayer.Controls.ImageButton;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 

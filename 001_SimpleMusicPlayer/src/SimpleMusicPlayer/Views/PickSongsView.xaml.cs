@@ -1,6 +1,5 @@
 using System;
 using SimpleMusicPlayer.ViewModels;
-using SimpleMusicPlayer.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

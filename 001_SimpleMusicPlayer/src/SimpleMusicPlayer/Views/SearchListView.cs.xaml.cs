@@ -1,4 +1,3 @@
-using Plugin.MediaManager;
 using SimpleMusicPlayer.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
