@@ -3,6 +3,8 @@ using SimpleMusicPlayer.Droid.DataModels;
 using SimpleMusicPlayer.DataModels;
 using System.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SimpleMusicPlayer.Droid.Helpers.FolderHelper))]
+
 namespace SimpleMusicPlayer.Droid.Helpers
 {
     public class FolderHelper : IFolderHelper

@@ -8,6 +8,8 @@ using Android.Util;
 using System;
 using System.Text;
 
+[assembly: ExportRenderer(typeof(SimpleMusicPlayer.Controls.AdBanner), typeof(AdBannerRenderer))]
+
 namespace SimpleMusicPlayer.Droid.Renderers
 {
     public class AdBannerRenderer : ViewRenderer

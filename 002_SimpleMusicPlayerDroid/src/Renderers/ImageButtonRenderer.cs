@@ -5,6 +5,8 @@ using ImageButton = SimpleMusicPlayer.Controls.ImageButton;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ImageButton), typeof(ImageButtonRenderer))]
+
 namespace SimpleMusicPlayer.Droid.Renderers
 {
     public class ImageButtonRenderer : ButtonRenderer

@@ -4,6 +4,8 @@ using SimpleMusicPlayer.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(ImgButton), typeof(ImgButtonRenderer))]
+
 namespace SimpleMusicPlayer.Droid.Renderers
 {
     public class ImgButtonRenderer : ImageRenderer

@@ -8,6 +8,8 @@ using Android.OS;
 using Android.Util;
 using Android.Support.V4.Media.Session;
 using Android.Support.V4.Media;
+
+[assembly: Xamarin.Forms.Dependency(typeof(SimpleMusicPlayer.Droid.Tools.MusicController))]
 namespace SimpleMusicPlayer.Droid.Tools
 {
 	/// <summary>

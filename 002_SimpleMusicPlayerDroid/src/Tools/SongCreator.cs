@@ -7,6 +7,8 @@ using SimpleMusicPlayer.Tools;
 using Wseemann.Media;
 using SimpleMusicPlayer.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SimpleMusicPlayer.Droid.Tools.SongCreator))]
+
 namespace SimpleMusicPlayer.Droid.Tools
 {
 	public class SongCreator : ISongCreator

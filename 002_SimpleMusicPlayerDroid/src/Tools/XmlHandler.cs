@@ -10,6 +10,8 @@ using SimpleMusicPlayer.DataModels;
 using SimpleMusicPlayer.Services;
 using SimpleMusicPlayer.Tools;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SimpleMusicPlayer.Droid.Tools.XmlHandler))]
+
 namespace SimpleMusicPlayer.Droid.Tools
 {
 	/// <summary>

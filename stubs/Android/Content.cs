@@ -1,0 +1,184 @@
+// Stand-in: android.content. Intents reach services and receivers through StandIn.Components.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Android.Content
+{
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string AudioService = "audio";
+        public const string NotificationService = "notification";
+        public const string PowerService = "power";
+
+        private static readonly Dictionary<string, object> systemServices = new Dictionary<string, object>();
+
+        public virtual Res.Resources Resources { get { return Res.Resources.Instance; } }
+
+        public Context ApplicationContext { get { return StandIn.Os.Application; } }
+
+        public object GetSystemService(string name)
+        {
+            if (!systemServices.TryGetValue(name, out object service))
+            {
+                switch (name)
+                {
+                    case AudioService: service = new Media.AudioManager(); break;
+                    case NotificationService: service = new App.NotificationManager(); break;
+                    case PowerService: service = new OS.PowerManager(); break;
+                }
+                systemServices[name] = service;
+            }
+            return service;
+        }
+
+        public ComponentName StartService(Intent service)
+        {
+            return StandIn.Components.StartService(service);
+        }
+
+        public bool StopService(Intent service)
+        {
+            return StandIn.Components.StopService(service);
+        }
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            StandIn.Os.Receivers.Add((receiver, filter));
+            return null;
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            if (StandIn.Os.Receivers.RemoveAll(entry => entry.receiver == receiver) == 0)
+            {
+                throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+            }
+        }
+
+        /// <summary>
+        /// The app's folder on each volume: the external storage, then the SD card.
+        /// </summary>
+        public Java.IO.File[] GetExternalFilesDirs(string type)
+        {
+            return new[] { StandIn.Os.ExternalStorage, StandIn.Os.SdCard }
+                .Select(volume => new Java.IO.File(Path.Combine(volume, "Android", "data", StandIn.Os.App.Package, "files")))
+                .ToArray();
+        }
+    }
+
+    public class ContextWrapper : Context
+    {
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        ClearTask = 0x8000,
+        NewTask = 0x10000000,
+        SingleTop = 0x20000000,
+    }
+
+    public class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(Context context, string className)
+        {
+            ClassName = className;
+        }
+
+        public ComponentName(Context context, Type type) : this(context, type.FullName)
+        {
+        }
+
+        public string ClassName { get; }
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionMediaButton = "android.intent.action.MEDIA_BUTTON";
+
+        public Intent()
+        {
+        }
+
+        public Intent(string action)
+        {
+            Action = action;
+        }
+
+        public Intent(Context context, Type type)
+        {
+            Component = type;
+        }
+
+        /// <summary>The explicit component, or null for an implicit intent.</summary>
+        public Type Component { get; }
+        public string Action { get; set; }
+        public ActivityFlags Flags { get; private set; }
+        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        public Intent SetFlags(ActivityFlags flags)
+        {
+            Flags = flags;
+            return this;
+        }
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        private readonly List<string> actions = new List<string>();
+
+        public IntentFilter(string action)
+        {
+            actions.Add(action);
+        }
+
+        public bool Matches(Intent intent)
+        {
+            return actions.Contains(intent.Action);
+        }
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+}
+
+namespace Android.Content.Res
+{
+    /// <summary>
+    /// The app's resources as the build copied them: values/*.xml by Resource's names.
+    /// </summary>
+    public class Resources : Java.Lang.Object
+    {
+        internal static Resources Instance { get; } = new Resources();
+
+        public class NotFoundException : Java.Lang.RuntimeException
+        {
+            public NotFoundException(string message) : base(message) { }
+        }
+
+        public string GetString(int id)
+        {
+            string name = StandIn.Os.App.ResourceName("String", id);
+            foreach (string file in Directory.GetFiles(Path.Combine(StandIn.Os.App.Folder, "Resources", "values"), "*.xml"))
+            {
+                var element = XDocument.Load(file).Root.Elements("string").FirstOrDefault(e => (string)e.Attribute("name") == name);
+                if (element != null)
+                {
+                    return element.Value;
+                }
+            }
+            throw new NotFoundException("String resource " + name);
+        }
+    }
+}
