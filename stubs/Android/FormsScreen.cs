@@ -17,6 +17,8 @@ namespace Xamarin.Forms.Platform.Android
         private readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers =
             new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         private readonly Dictionary<Element, string> names = new Dictionary<Element, string>();
+        private static readonly PropertyInfo platformEnabled =
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         private Page shownPage;
         private AlertArguments alert;
         private Cell heldCell;
@@ -78,6 +80,8 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (element is VisualElement visual && !renderers.TryGetValue(visual, out _))
             {
+                // Forms holds back alerts, scrolls and layout until the platform takes the element.
+                platformEnabled.SetValue(visual, true);
                 Type type = Registrar.Registered.GetHandlerTypeForObject(visual);
                 if (type != null && typeof(IVisualElementRenderer).IsAssignableFrom(type))
                 {
@@ -157,7 +161,8 @@ namespace Xamarin.Forms.Platform.Android
                 var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
                 for (int i = 0; i < items.Count; i++)
                 {
-                    lines.Add(indent + "  - " + string.Join(" | ", RowParts(items[i])));
+                    bool selected = items[i].BindingContext != null && items[i].BindingContext == list.SelectedItem;
+                    lines.Add(indent + (selected ? "  * " : "  - ") + string.Join(" | ", RowParts(items[i])));
                 }
                 return;
             }
