@@ -154,7 +154,8 @@ namespace StandIn
         }
 
         /// <summary>
-        /// To the receivers that the app registered whose filter takes the action.
+        /// To the receivers that the app registered, and those its manifest declares, whose filter
+        /// takes the action.
         /// </summary>
         public static void SendBroadcast(Intent intent)
         {
@@ -164,6 +165,33 @@ namespace StandIn
                 {
                     Os.Loop.Post(() => receiver.OnReceive(Os.Application, intent));
                 }
+            }
+            foreach (Type type in Os.App.TypesWith<BroadcastReceiverAttribute>())
+            {
+                if (type.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
+                {
+                    var receiver = (BroadcastReceiver)Activator.CreateInstance(type);
+                    Os.Loop.Post(() => receiver.OnReceive(Os.Application, intent));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A media button, down then up: to the active media session, and to the app's
+        /// media-button receivers.
+        /// </summary>
+        public static void MediaButton(Android.Views.Keycode code)
+        {
+            foreach (var action in new[] { Android.Views.KeyEventActions.Down, Android.Views.KeyEventActions.Up })
+            {
+                var intent = new Intent(Intent.ActionMediaButton);
+                intent.PutExtra(Intent.ExtraKeyEvent, new Android.Views.KeyEvent(action, code));
+                var session = Android.Support.V4.Media.Session.MediaSessionCompat.ActiveSession;
+                if (session?.SessionCallback != null)
+                {
+                    Os.Loop.Post(() => session.SessionCallback.OnMediaButtonEvent(intent));
+                }
+                SendBroadcast(intent);
             }
         }
     }

@@ -98,6 +98,7 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionMediaButton = "android.intent.action.MEDIA_BUTTON";
+        public const string ExtraKeyEvent = "android.intent.extra.KEY_EVENT";
 
         public Intent()
         {
@@ -118,6 +119,18 @@ namespace Android.Content
         public string Action { get; set; }
         public ActivityFlags Flags { get; private set; }
         public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
+
+        public Intent PutExtra(string name, Java.Lang.Object value)
+        {
+            Extras[name] = value;
+            return this;
+        }
+
+        public Java.Lang.Object GetParcelableExtra(string name)
+        {
+            Extras.TryGetValue(name, out object value);
+            return value as Java.Lang.Object;
+        }
 
         public Intent SetAction(string action)
         {
@@ -145,6 +158,11 @@ namespace Android.Content
         {
             return actions.Contains(intent.Action);
         }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BroadcastReceiverAttribute : Attribute
+    {
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object

@@ -221,6 +221,12 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (cell is ViewCell viewCell)
             {
+                // A row drawn in one of the app's styles, such as an error style, shows its name.
+                string style = application.Resources.FirstOrDefault(pair => pair.Value == (object)viewCell.View.Style).Key;
+                if (style != null)
+                {
+                    yield return "(" + style + ")";
+                }
                 var lines = new List<string>();
                 PrintTree(viewCell.View, lines, "");
                 foreach (string line in lines)

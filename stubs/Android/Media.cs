@@ -1,17 +1,20 @@
 // Stand-in: android.media. The player plays no sound but keeps time on the device's clock; tags
 // and durations are read with TagLibSharp.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 
 namespace Android.Media
 {
     /// <summary>
-    /// MediaPlayer's states as Android has them; a call in the wrong state throws
-    /// IllegalStateException.
+    /// MediaPlayer's states as Android has them. A data source or prepare call in the wrong state
+    /// throws IllegalStateException; the transport calls instead put the player in its error
+    /// state, as Android's native player does.
     /// </summary>
     public class MediaPlayer : Java.Lang.Object
     {
-        private enum State { Idle, Initialized, Prepared, Started, Paused, Stopped, Completed, Released }
+        private enum State { Idle, Initialized, Prepared, Started, Paused, Stopped, Completed, Released, Error }
 
         private State state = State.Idle;
         private string path;
@@ -22,7 +25,30 @@ namespace Android.Media
 
         public event EventHandler Completion;
 
-        public float Volume { get; private set; } = 1.0f;
+        private float volume = 1.0f;
+
+        /// <summary>What the device would sound now: the file of each playing player and its volume.</summary>
+        public static IEnumerable<string> Sounding
+        {
+            get
+            {
+                lock (players)
+                {
+                    return players.Where(p => p.IsPlaying)
+                        .Select(p => System.IO.Path.GetFileName(p.path) + " at " + (int)Math.Round(p.volume * 100) + "%").ToList();
+                }
+            }
+        }
+
+        private static readonly List<MediaPlayer> players = new List<MediaPlayer>();
+
+        public MediaPlayer()
+        {
+            lock (players)
+            {
+                players.Add(this);
+            }
+        }
 
         public bool IsPlaying { get { return state == State.Started; } }
 
@@ -43,6 +69,17 @@ namespace Android.Media
             {
                 throw new Java.Lang.IllegalStateException(call + " called in state " + state);
             }
+        }
+
+        private bool Valid(params State[] states)
+        {
+            if (Array.IndexOf(states, state) < 0)
+            {
+                CancelCompletion();
+                state = State.Error;
+                return false;
+            }
+            return true;
         }
 
         public void SetDataSource(string path)
@@ -70,7 +107,10 @@ namespace Android.Media
 
         public void Start()
         {
-            Expect("start", State.Prepared, State.Started, State.Paused, State.Completed);
+            if (!Valid(State.Prepared, State.Started, State.Paused, State.Completed))
+            {
+                return;
+            }
             if (state == State.Completed)
             {
                 position = 0;
@@ -85,7 +125,10 @@ namespace Android.Media
 
         public void Pause()
         {
-            Expect("pause", State.Started, State.Paused);
+            if (!Valid(State.Started, State.Paused))
+            {
+                return;
+            }
             position = CurrentPosition;
             state = State.Paused;
             CancelCompletion();
@@ -93,7 +136,10 @@ namespace Android.Media
 
         public void Stop()
         {
-            Expect("stop", State.Prepared, State.Started, State.Paused, State.Stopped, State.Completed);
+            if (!Valid(State.Prepared, State.Started, State.Paused, State.Stopped, State.Completed))
+            {
+                return;
+            }
             position = 0;
             state = State.Stopped;
             CancelCompletion();
@@ -101,7 +147,10 @@ namespace Android.Media
 
         public void SeekTo(int msec)
         {
-            Expect("seekTo", State.Prepared, State.Started, State.Paused, State.Completed);
+            if (!Valid(State.Prepared, State.Started, State.Paused, State.Completed))
+            {
+                return;
+            }
             position = Math.Max(0, Math.Min(msec, duration));
             startedAt = StandIn.Os.Loop.Now;
             if (state == State.Started)
@@ -122,11 +171,15 @@ namespace Android.Media
         {
             CancelCompletion();
             state = State.Released;
+            lock (players)
+            {
+                players.Remove(this);
+            }
         }
 
         public void SetVolume(float leftVolume, float rightVolume)
         {
-            Volume = leftVolume;
+            volume = leftVolume;
         }
 
         public void SetWakeMode(Context context, OS.WakeLockFlags mode)

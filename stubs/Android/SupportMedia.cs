@@ -210,7 +210,11 @@ namespace Android.Support.V4.Media.Session
             }
         }
 
-        public void SetCallback(Callback callback) { SessionCallback = callback; }
+        public void SetCallback(Callback callback)
+        {
+            SessionCallback = callback;
+            callback.session = this;
+        }
         public void SetFlags(int flags) { }
         public void SetPlaybackState(PlaybackStateCompat state) { this.state = state; }
         public void SetMetadata(MediaMetadataCompat metadata) { this.metadata = metadata; }
@@ -230,9 +234,38 @@ namespace Android.Support.V4.Media.Session
             public virtual void OnSkipToPrevious() { }
             public virtual void OnStop() { }
 
+            internal MediaSessionCompat session;
+
+            /// <summary>As the support library does: a key down becomes the transport call.</summary>
             public virtual bool OnMediaButtonEvent(Intent mediaButtonEvent)
             {
-                return false;
+                var key = mediaButtonEvent.GetParcelableExtra(Intent.ExtraKeyEvent) as Views.KeyEvent;
+                if (key == null || key.Action != Views.KeyEventActions.Down)
+                {
+                    return false;
+                }
+                switch (key.KeyCode)
+                {
+                    case Views.Keycode.MediaPlay: OnPlay(); break;
+                    case Views.Keycode.MediaPause: OnPause(); break;
+                    case Views.Keycode.MediaNext: OnSkipToNext(); break;
+                    case Views.Keycode.MediaPrevious: OnSkipToPrevious(); break;
+                    case Views.Keycode.MediaStop: OnStop(); break;
+                    case Views.Keycode.MediaPlayPause:
+                    case Views.Keycode.Headsethook:
+                        if (session.state?.State == PlaybackStateCompat.StatePlaying)
+                        {
+                            OnPause();
+                        }
+                        else
+                        {
+                            OnPlay();
+                        }
+                        break;
+                    default:
+                        return false;
+                }
+                return true;
             }
         }
 

@@ -14,6 +14,35 @@ namespace Android.Views
         Cancel = 3,
     }
 
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1,
+    }
+
+    public enum Keycode
+    {
+        Headsethook = 79,
+        MediaPlayPause = 85,
+        MediaStop = 86,
+        MediaNext = 87,
+        MediaPrevious = 88,
+        MediaPlay = 126,
+        MediaPause = 127,
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+        public KeyEvent(KeyEventActions action, Keycode code)
+        {
+            Action = action;
+            KeyCode = code;
+        }
+
+        public KeyEventActions Action { get; }
+        public Keycode KeyCode { get; }
+    }
+
     public class MotionEvent : Java.Lang.Object
     {
         public MotionEvent(MotionEventActions action)

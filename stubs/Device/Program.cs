@@ -93,6 +93,9 @@ namespace StandIn.Device
                 case "focus":
                     Focus(rest);
                     break;
+                case "key":
+                    Key(rest);
+                    break;
                 default:
                     Console.WriteLine("unknown command: " + line);
                     break;
@@ -139,6 +142,27 @@ namespace StandIn.Device
             return false;
         }
 
+        private static readonly Dictionary<string, Android.Views.Keycode> keys = new Dictionary<string, Android.Views.Keycode>
+        {
+            { "play", Android.Views.Keycode.MediaPlay },
+            { "pause", Android.Views.Keycode.MediaPause },
+            { "playpause", Android.Views.Keycode.MediaPlayPause },
+            { "next", Android.Views.Keycode.MediaNext },
+            { "previous", Android.Views.Keycode.MediaPrevious },
+            { "stop", Android.Views.Keycode.MediaStop },
+            { "headsethook", Android.Views.Keycode.Headsethook },
+        };
+
+        private static void Key(string name)
+        {
+            if (!keys.TryGetValue(name, out Android.Views.Keycode code))
+            {
+                Console.WriteLine("key takes one of: " + string.Join(", ", keys.Keys));
+                return;
+            }
+            Components.MediaButton(code);
+        }
+
         private static void Focus(string change)
         {
             AudioFocus focus;
@@ -179,6 +203,10 @@ namespace StandIn.Device
                 }
                 lines.Add("Notification: " + string.Join(" | ", new[] { notification.Title, notification.Text, notification.SubText }.Where(t => t != null))
                     + " [" + string.Join(" | ", actions) + "]");
+            }
+            foreach (string sound in MediaPlayer.Sounding)
+            {
+                lines.Add("Sound: " + sound);
             }
             foreach (string message in Os.Messages)
             {

@@ -147,6 +147,7 @@ namespace SimpleMusicPlayer.Droid.Services
 
                     // Stop the music player.
                     StopImplementation();
+                    Stop();
                     break;
 
                 case ACTION_PLAY:
