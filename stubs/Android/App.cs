@@ -1,6 +1,7 @@
 // Stand-in: android.app. Lifecycle calls come from StandIn.Components in Android's order.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 
@@ -18,6 +19,7 @@ namespace Android.App
         public string Icon { get; set; }
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
+        public Content.PM.LaunchMode LaunchMode { get; set; }
         public Content.PM.ConfigChanges ConfigurationChanges { get; set; }
     }
 
@@ -40,8 +42,28 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         internal bool finished;
+        internal bool resumed;
+        internal readonly List<Action> afterResume = new List<Action>();
+        private StandIn.IScreen screen;
 
         public Intent Intent { get; internal set; }
+        public Views.Window Window { get; } = new Views.Window();
+        public Views.View ContentView { get; private set; }
+        public Views.LayoutInflater LayoutInflater { get { return new Views.LayoutInflater(this); } }
+
+        public void SetContentView(int layoutResID)
+        {
+            ContentView = LayoutInflater.Inflate(layoutResID, null);
+        }
+
+        public T FindViewById<T>(int id) where T : Views.View
+        {
+            return ContentView?.FindViewById<T>(id);
+        }
+
+        public virtual void OnConfigurationChanged(Content.Res.Configuration newConfig) { }
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -60,20 +82,53 @@ namespace Android.App
             StandIn.Components.Finish(this);
         }
 
+        /// <summary>On the main thread the action runs at once, else it is posted to it.</summary>
         public void RunOnUiThread(Action action)
         {
-            StandIn.Os.Loop.Post(action);
+            if (System.Environment.CurrentManagedThreadId == StandIn.Os.MainThread)
+            {
+                action();
+            }
+            else
+            {
+                StandIn.Os.Loop.Post(action);
+            }
         }
 
         internal void Create(Bundle bundle) { OnCreate(bundle); }
         internal void Start() { OnStart(); }
-        internal void Resume() { OnResume(); }
-        internal void Pause() { OnPause(); }
+
+        /// <summary>After OnResume the first layout pass runs what waited for it.</summary>
+        internal void Resume()
+        {
+            OnResume();
+            resumed = true;
+            foreach (Action action in afterResume.ToList())
+            {
+                afterResume.Remove(action);
+                action();
+            }
+        }
+
+        internal void Pause() { resumed = false; OnPause(); }
         internal void Stop() { OnStop(); }
         internal void Destroy() { OnDestroy(); }
 
         /// <summary>What the activity shows, for the device's screen.</summary>
-        public virtual StandIn.IScreen Screen { get { return null; } }
+        public virtual StandIn.IScreen Screen { get { return screen ?? (screen = new StandIn.NativeScreen(this)); } }
+
+        /// <summary>Runs now once the activity is resumed, else after it resumes.</summary>
+        internal void WhenResumed(Action action)
+        {
+            if (resumed)
+            {
+                action();
+            }
+            else
+            {
+                afterResume.Add(action);
+            }
+        }
     }
 
     [Flags]
@@ -107,14 +162,21 @@ namespace Android.App
             StandIn.Components.StopService(GetType());
         }
 
+        private int foregroundId;
+
         public void StartForeground(int id, Notification notification)
         {
+            foregroundId = id;
             StandIn.Os.Notifications[id] = notification;
         }
 
         /// <summary>The notification stays unless removeNotification is true.</summary>
         public void StopForeground(bool removeNotification)
         {
+            if (removeNotification)
+            {
+                StandIn.Os.Notifications.Remove(foregroundId);
+            }
         }
     }
 
@@ -126,6 +188,58 @@ namespace Android.App
         public PendingIntent ContentIntent { get; internal set; }
         public PendingIntent DeleteIntent { get; internal set; }
         public List<(string title, PendingIntent intent)> Actions { get; } = new List<(string, PendingIntent)>();
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which)
+        {
+            Which = which;
+        }
+
+        public int Which { get; }
+    }
+
+    /// <summary>A dialog with a title and buttons; a tap on one runs its handler and closes it.</summary>
+    public class AlertDialog : Java.Lang.Object, IDialogInterface
+    {
+        public class Builder
+        {
+            private readonly StandIn.Overlay overlay = new StandIn.Overlay();
+
+            public Builder(Context context)
+            {
+            }
+
+            public Builder SetTitle(string title)
+            {
+                overlay.Title = title;
+                return this;
+            }
+
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                return Button(text, handler, -1);
+            }
+
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
+            {
+                return Button(text, handler, -2);
+            }
+
+            private Builder Button(string text, EventHandler<DialogClickEventArgs> handler, int which)
+            {
+                var dialog = new AlertDialog();
+                overlay.Buttons.Add((text, () => handler(dialog, new DialogClickEventArgs(which))));
+                return this;
+            }
+
+            public AlertDialog Show()
+            {
+                StandIn.Os.Overlays.Add(overlay);
+                return new AlertDialog();
+            }
+        }
     }
 
     public class NotificationManager : Java.Lang.Object
@@ -186,6 +300,18 @@ namespace Android.App
 
 namespace Android.Content.PM
 {
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+    }
+
+    public enum Permission
+    {
+        Granted = 0,
+        Denied = -1,
+    }
+
     [Flags]
     public enum ConfigChanges
     {

@@ -22,6 +22,9 @@ namespace StandIn
     {
         private static int startId;
 
+        /// <summary>Services that an activity is bound to; stopping does not end them.</summary>
+        public static HashSet<Type> Bound { get; } = new HashSet<Type>();
+
         public static Activity Launch()
         {
             Type main = Os.App.Assembly.GetTypes()
@@ -83,10 +86,19 @@ namespace StandIn
             }
         }
 
-        /// <summary>Recreates the top activity, as a configuration change does.</summary>
+        /// <summary>
+        /// A configuration change: an activity that handles orientation itself is told, any other
+        /// is made again.
+        /// </summary>
         public static void Recreate()
         {
             Activity old = Os.TopActivity;
+            var handled = old.GetType().GetCustomAttribute<ActivityAttribute>()?.ConfigurationChanges ?? 0;
+            if (handled.HasFlag(Android.Content.PM.ConfigChanges.Orientation))
+            {
+                old.OnConfigurationChanged(new Android.Content.Res.Configuration());
+                return;
+            }
             Type type = old.GetType();
             Intent intent = old.Intent;
             Finish(old);
@@ -138,7 +150,7 @@ namespace StandIn
 
         public static bool StopService(Type type)
         {
-            if (!Os.Services.ContainsKey(type))
+            if (!Os.Services.ContainsKey(type) || Bound.Contains(type))
             {
                 return false;
             }

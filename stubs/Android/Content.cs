@@ -44,6 +44,19 @@ namespace Android.Content
             return StandIn.Components.StopService(service);
         }
 
+        public Res.AssetManager Assets { get; } = new Res.AssetManager();
+
+        /// <summary>The service is made if it is not running; the connection comes after.</summary>
+        public bool BindService(Intent service, IServiceConnection connection, Bind flags)
+        {
+            Type type = service.Component;
+            App.Service running = StandIn.Components.Running(type, true);
+            StandIn.Components.Bound.Add(type);
+            OS.IBinder binder = running.OnBind(service);
+            StandIn.Os.Loop.Post(() => connection.OnServiceConnected(new ComponentName(this, type), binder));
+            return true;
+        }
+
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             StandIn.Os.Receivers.Add((receiver, filter));
@@ -59,17 +72,35 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// The app's folder on each volume: the external storage, then the SD card.
+        /// The app's folder on each volume, the external storage then the SD card, made as
+        /// Android makes them.
         /// </summary>
         public Java.IO.File[] GetExternalFilesDirs(string type)
         {
             return new[] { StandIn.Os.ExternalStorage, StandIn.Os.SdCard }
-                .Select(volume => new Java.IO.File(Path.Combine(volume, "Android", "data", StandIn.Os.App.Package, "files")))
+                .Select(volume => Directory.CreateDirectory(Path.Combine(volume, "Android", "data", StandIn.Os.App.Package, "files")))
+                .Select(folder => new Java.IO.File(folder.FullName))
                 .ToArray();
         }
     }
 
     public class ContextWrapper : Context
+    {
+    }
+
+    public interface IServiceConnection
+    {
+        void OnServiceConnected(ComponentName name, OS.IBinder service);
+        void OnServiceDisconnected(ComponentName name);
+    }
+
+    [Flags]
+    public enum Bind
+    {
+        AutoCreate = 1,
+    }
+
+    public interface IDialogInterface
     {
     }
 
@@ -187,16 +218,20 @@ namespace Android.Content.Res
 
         public string GetString(int id)
         {
-            string name = StandIn.Os.App.ResourceName("String", id);
-            foreach (string file in Directory.GetFiles(Path.Combine(StandIn.Os.App.Folder, "Resources", "values"), "*.xml"))
-            {
-                var element = XDocument.Load(file).Root.Elements("string").FirstOrDefault(e => (string)e.Attribute("name") == name);
-                if (element != null)
-                {
-                    return element.Value;
-                }
-            }
-            throw new NotFoundException("String resource " + name);
+            return StandIn.Os.App.String(StandIn.Os.App.ResourceName("String", id));
+        }
+    }
+
+    public class Configuration : Java.Lang.Object
+    {
+    }
+
+    /// <summary>The app's Assets/ as the build copied them.</summary>
+    public class AssetManager : Java.Lang.Object
+    {
+        public Stream Open(string fileName)
+        {
+            return File.OpenRead(Path.Combine(StandIn.Os.App.Folder, "Assets", fileName));
         }
     }
 }

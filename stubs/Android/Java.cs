@@ -8,9 +8,45 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
+        public Class Class { get { return Class.FromType(GetType()); } }
+
         public virtual void Dispose()
         {
         }
+
+        public static implicit operator Object(string value)
+        {
+            return value == null ? null : new String(value);
+        }
+
+        public static explicit operator string(Object value)
+        {
+            return value?.ToString();
+        }
+    }
+
+    public interface ICharSequence
+    {
+    }
+
+    public sealed class String : Object, ICharSequence
+    {
+        private readonly string value;
+
+        public String(string value)
+        {
+            this.value = value;
+        }
+
+        public override string ToString()
+        {
+            return value;
+        }
+    }
+
+    public interface IRunnable
+    {
+        void Run();
     }
 
     public class Throwable : System.Exception
@@ -73,6 +109,30 @@ namespace Java.IO
         public FileNotFoundException(string message) : base(message) { }
     }
 
+    public class FileDescriptor : Java.Lang.Object
+    {
+        internal FileDescriptor(string path)
+        {
+            FilePath = path;
+        }
+
+        internal string FilePath { get; }
+    }
+
+    public class FileInputStream : Java.Lang.Object
+    {
+        public FileInputStream(string path)
+        {
+            if (!System.IO.File.Exists(path))
+            {
+                throw new FileNotFoundException(path + ": open failed: ENOENT (No such file or directory)");
+            }
+            FD = new FileDescriptor(path);
+        }
+
+        public FileDescriptor FD { get; }
+    }
+
     /// <summary>
     /// A path on the device's storage; listing is sorted by name.
     /// </summary>
@@ -85,12 +145,8 @@ namespace Java.IO
             this.path = path.Length > 1 ? path.TrimEnd('/') : path;
         }
 
-        public File(File parent, string child) : this(Path.Combine(parent.path, child))
-        {
-        }
-
-        public string AbsolutePath { get { return Path.GetFullPath(path); } }
-        public string Path_ { get { return path; } }
+        public string AbsolutePath { get { return System.IO.Path.GetFullPath(path); } }
+        public string Path { get { return path; } }
         public string Name { get { return System.IO.Path.GetFileName(path); } }
         public string Parent { get { return System.IO.Path.GetDirectoryName(AbsolutePath); } }
         public File ParentFile { get { return Parent == null ? null : new File(Parent); } }

@@ -258,6 +258,51 @@ namespace Android.Media
         }
     }
 
+    public enum MetadataKey
+    {
+        Album = 1,
+        Artist = 2,
+        Title = 7,
+        AlbumArtist = 13,
+    }
+
+    /// <summary>Reads a file's tags with TagLibSharp.</summary>
+    public class MediaMetadataRetriever : Java.Lang.Object
+    {
+        private string path;
+
+        public void SetDataSource(Java.IO.FileDescriptor fd)
+        {
+            SetDataSource(fd.FilePath);
+        }
+
+        public void SetDataSource(string path)
+        {
+            if (StandIn.Tags.Duration(path) < 0)
+            {
+                throw new Java.Lang.RuntimeException("setDataSource failed: status = 0x80000000");
+            }
+            this.path = path;
+        }
+
+        public string ExtractMetadata(MetadataKey keyCode)
+        {
+            switch (keyCode)
+            {
+                case MetadataKey.Album: return StandIn.Tags.Read(path, "album");
+                case MetadataKey.Artist: return StandIn.Tags.Read(path, "artist");
+                case MetadataKey.Title: return StandIn.Tags.Read(path, "title");
+                case MetadataKey.AlbumArtist: return StandIn.Tags.Read(path, "album_artist");
+            }
+            return null;
+        }
+
+        public void Release()
+        {
+            path = null;
+        }
+    }
+
     public static class MediaMetadata
     {
         public const string MetadataKeyTitle = "android.media.metadata.TITLE";

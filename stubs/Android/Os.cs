@@ -12,6 +12,30 @@ namespace Android.OS
     {
     }
 
+    public class Looper : Java.Lang.Object
+    {
+        public static Looper MainLooper { get; } = new Looper();
+    }
+
+    /// <summary>Posts to the main thread, at once or after a delay on the device's clock.</summary>
+    public class Handler : Java.Lang.Object
+    {
+        public Handler(Looper looper)
+        {
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            StandIn.Os.Loop.Post(action, delayMillis);
+            return true;
+        }
+
+        public void RemoveCallbacks(Action action)
+        {
+            StandIn.Os.Loop.Remove(action);
+        }
+    }
+
     public class Binder : Java.Lang.Object, IBinder
     {
     }
@@ -118,5 +142,12 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public class GeneratedEnumAttribute : Attribute
     {
+    }
+
+    /// <summary>Keeps members from the linker; the stand-in has no linker.</summary>
+    [AttributeUsage(AttributeTargets.All)]
+    public class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
     }
 }

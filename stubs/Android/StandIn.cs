@@ -11,12 +11,28 @@ namespace StandIn
 {
     /// <summary>
     /// The one main thread: work posted to it runs in order of due time on a clock that only moves
-    /// when the device lets time pass.
+    /// when the device lets time pass. While an async void method of the app is still running
+    /// (on a worker thread, say), the loop waits for what it posts before time moves on.
     /// </summary>
     public class MainLoop : SynchronizationContext
     {
         private readonly List<(long due, long seq, Action action)> queue = new List<(long, long, Action)>();
         private long seq;
+        private int operations;
+
+        public override void OperationStarted()
+        {
+            Interlocked.Increment(ref operations);
+        }
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref operations);
+            lock (queue)
+            {
+                Monitor.PulseAll(queue);
+            }
+        }
 
         public long Now { get; private set; }
 
@@ -25,6 +41,7 @@ namespace StandIn
             lock (queue)
             {
                 queue.Add((Now + Math.Max(0, delayMs), seq++, action));
+                Monitor.PulseAll(queue);
             }
         }
 
@@ -59,6 +76,11 @@ namespace StandIn
                     var due = queue.Where(item => item.due <= time).OrderBy(item => item.due).ThenBy(item => item.seq).ToList();
                     if (due.Count == 0)
                     {
+                        // Work still running elsewhere may post more; a minute is the most it gets.
+                        if (Volatile.Read(ref operations) > 0 && Monitor.Wait(queue, 60000))
+                        {
+                            continue;
+                        }
                         break;
                     }
                     next = due[0];
@@ -120,9 +142,45 @@ namespace StandIn
             return (int)field.GetRawConstantValue();
         }
 
+        /// <summary>A string of the app's Resources/values XML by its name.</summary>
+        public string String(string name)
+        {
+            foreach (string file in Directory.GetFiles(Path.Combine(Folder, "Resources", "values"), "*.xml"))
+            {
+                var element = System.Xml.Linq.XDocument.Load(file).Root.Elements("string").FirstOrDefault(e => (string)e.Attribute("name") == name);
+                if (element != null)
+                {
+                    return element.Value;
+                }
+            }
+            throw new Android.Content.Res.Resources.NotFoundException("String resource " + name);
+        }
+
         public IEnumerable<Type> TypesWith<TAttribute>() where TAttribute : Attribute
         {
             return Assembly.GetTypes().Where(type => type.GetCustomAttributes<TAttribute>().Any());
+        }
+    }
+
+    /// <summary>
+    /// A dialog or menu open over the activity: a view (a dialog fragment's), menu items or
+    /// buttons. Closing it runs Closed.
+    /// </summary>
+    public class Overlay
+    {
+        public string Title;
+        public Android.Views.View View;
+        public Android.Views.Menu Menu;
+        public List<(string text, Action action)> Buttons = new List<(string, Action)>();
+        public Action<Android.Views.IMenuItem> ItemSelected;
+        public Action Closed;
+
+        public void Close()
+        {
+            if (Os.Overlays.Remove(this))
+            {
+                Closed?.Invoke();
+            }
         }
     }
 
@@ -146,6 +204,8 @@ namespace StandIn
         public static SortedDictionary<int, Android.App.Notification> Notifications { get; } = new SortedDictionary<int, Android.App.Notification>();
 
         public static List<Android.App.Activity> Activities { get; } = new List<Android.App.Activity>();
+        public static List<Overlay> Overlays { get; } = new List<Overlay>();
+        public static int MainThread { get; private set; }
         public static Dictionary<Type, Android.App.Service> Services { get; } = new Dictionary<Type, Android.App.Service>();
         public static List<(Android.Content.BroadcastReceiver receiver, Android.Content.IntentFilter filter)> Receivers { get; } =
             new List<(Android.Content.BroadcastReceiver, Android.Content.IntentFilter)>();
@@ -167,6 +227,7 @@ namespace StandIn
             Directory.CreateDirectory(Path.Combine(App.DataFolder, "Documents"));
             System.Environment.SetEnvironmentVariable("HOME", App.DataFolder);
             SynchronizationContext.SetSynchronizationContext(Loop);
+            MainThread = Environment.CurrentManagedThreadId;
             Application = new Android.App.Application();
         }
 

@@ -9,6 +9,17 @@ namespace Android
     /// <summary>Android's own resource ids.</summary>
     public static class Resource
     {
+        public static class Id
+        {
+            public const int List = 0x0102000a;
+            public const int Text1 = 0x01020014;
+        }
+
+        public static class Layout
+        {
+            public const int SimpleListItem1 = 0x01090003;
+        }
+
         public static class Drawable
         {
             public const int IcMediaNext = 0x01080021;
@@ -100,6 +111,9 @@ namespace Android.Support.V4.Media
 {
     public class MediaMetadataCompat : Java.Lang.Object
     {
+        public const string MetadataKeyTitle = "android.media.metadata.TITLE";
+        public const string MetadataKeyArtist = "android.media.metadata.ARTIST";
+
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
         public string GetString(string key)
@@ -134,6 +148,8 @@ namespace Android.Support.V4.Media.Session
         public const int StateStopped = 1;
         public const int StatePaused = 2;
         public const int StatePlaying = 3;
+        public const int StateSkippingToPrevious = 9;
+        public const int StateSkippingToNext = 10;
 
         public const long ActionStop = 1;
         public const long ActionPause = 2;

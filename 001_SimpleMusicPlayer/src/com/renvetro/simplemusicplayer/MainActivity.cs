@@ -10,7 +10,6 @@ using Android.Runtime;
 using Android.Widget;
 using Android.Support.Design.Widget;
 using Android.Support.V7.App;
-using Android.Support.V4.Content.Res;
 using Android.Views;
 using Android.Support.V4.View;
 using Android.Graphics;

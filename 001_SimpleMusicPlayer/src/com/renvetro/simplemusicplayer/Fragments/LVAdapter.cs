@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Media;
 using Android.OS;
-using Android.Renderscripts;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;

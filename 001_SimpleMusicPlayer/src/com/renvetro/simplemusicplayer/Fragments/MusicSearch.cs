@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Plugin.CurrentActivity;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,17 +7,12 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.Media;
-using Android.Support.V4.Content;
 using Android.Support.V4.Media;
 using Android.Support.V4.Media.Session;
 using Android;
 using System.Data;
-using Android.Net;
-using Android.Database;
-using Android.Provider;
 using Android.App;
 using Java.IO;
-using Java.Nio;
 using Android.Graphics;
 using System.IO;
 

@@ -5,14 +5,11 @@ using Android.Content;
 using Android.Widget;
 using Android.Runtime;
 using Android.OS;
-using Android.Support.V4.Content;
 using Android.Support.V4.App;
 using Android.Support.V7.App;
 using Android.Media;
-using Android.Database;
 using Android.Content.PM;
 using Plugin.Permissions;
-using Plugin.CurrentActivity;
 
 namespace com.renvetro.simplemusicplayer.Fragments
 {
