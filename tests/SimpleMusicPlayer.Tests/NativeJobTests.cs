@@ -13,7 +13,7 @@ namespace SimpleMusicPlayer.Tests
     /// </summary>
     public class NativeJobTests
     {
-        static string FilesDir(string storage)
+        internal static string FilesDir(string storage)
         {
             return Path.Combine(storage, "external", "Android", "data", Phone.Native, "files");
         }
@@ -37,14 +37,14 @@ namespace SimpleMusicPlayer.Tests
 
         static readonly string[] SearchMusic = { "tap Music Search", "tap Internal", "hold Music", "tap Search" };
 
-        static string StorageWithLibrary()
+        internal static string StorageWithLibrary()
         {
             string storage = StorageWithSongs();
             Phone.Run(Phone.Native, storage, SearchMusic);
             return storage;
         }
 
-        static string[] Run(string storage, params string[] commands)
+        internal static string[] Run(string storage, params string[] commands)
         {
             return Phone.Run(Phone.Native, storage, commands).ToArray();
         }
