@@ -192,12 +192,6 @@ namespace Android.App
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     /// <summary>A dialog with a title and buttons; a tap on one runs its handler and closes it.</summary>
@@ -219,18 +213,18 @@ namespace Android.App
 
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                return Button(text, handler, -1);
+                return Button(text, handler);
             }
 
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                return Button(text, handler, -2);
+                return Button(text, handler);
             }
 
-            private Builder Button(string text, EventHandler<DialogClickEventArgs> handler, int which)
+            private Builder Button(string text, EventHandler<DialogClickEventArgs> handler)
             {
                 var dialog = new AlertDialog();
-                overlay.Buttons.Add((text, () => handler(dialog, new DialogClickEventArgs(which))));
+                overlay.Buttons.Add((text, () => handler(dialog, new DialogClickEventArgs())));
                 return this;
             }
 
@@ -244,11 +238,6 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
-        public void Notify(int id, Notification notification)
-        {
-            StandIn.Os.Notifications[id] = notification;
-        }
-
         public void Cancel(int id)
         {
             StandIn.Os.Notifications.Remove(id);

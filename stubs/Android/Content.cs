@@ -17,8 +17,6 @@ namespace Android.Content
 
         public virtual Res.Resources Resources { get { return Res.Resources.Instance; } }
 
-        public Context ApplicationContext { get { return StandIn.Os.Application; } }
-
         public object GetSystemService(string name)
         {
             if (!systemServices.TryGetValue(name, out object service))
@@ -116,14 +114,11 @@ namespace Android.Content
     {
         public ComponentName(Context context, string className)
         {
-            ClassName = className;
         }
 
         public ComponentName(Context context, Type type) : this(context, type.FullName)
         {
         }
-
-        public string ClassName { get; }
     }
 
     public class Intent : Java.Lang.Object

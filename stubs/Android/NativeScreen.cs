@@ -246,7 +246,7 @@ namespace StandIn
                     {
                         return false;
                     }
-                    var menu = new Menu { info = new AdapterView.AdapterContextMenuInfo(view, position, position) };
+                    var menu = new Menu { info = new AdapterView.AdapterContextMenuInfo(position) };
                     owner.OnCreateContextMenu(menu, list, menu.info);
                     Os.Overlays.Add(new Overlay { Menu = menu, ItemSelected = item => owner.OnContextItemSelected(item) });
                     return true;

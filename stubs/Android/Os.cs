@@ -42,8 +42,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        Lollipop = 21,
-        M = 23,
         O = 26,
     }
 
@@ -94,8 +92,6 @@ namespace Android.OS
         public class WakeLock : Java.Lang.Object
         {
             private int count;
-
-            public bool IsHeld { get { return count > 0; } }
 
             public void Acquire()
             {

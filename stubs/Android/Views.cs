@@ -570,30 +570,22 @@ namespace Android.Widget
 
         public class AdapterContextMenuInfo : Java.Lang.Object, IContextMenuContextMenuInfo
         {
-            public AdapterContextMenuInfo(View targetView, int position, long id)
+            public AdapterContextMenuInfo(int position)
             {
-                TargetView = targetView;
                 Position = position;
-                Id = id;
             }
 
-            public View TargetView { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(int position)
             {
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
@@ -624,7 +616,7 @@ namespace Android.Widget
 
         public bool PerformItemClick(View view, int position, long id)
         {
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            ItemClick?.Invoke(this, new ItemClickEventArgs(position));
             ListItemClick?.Invoke(view, position);
             return true;
         }

@@ -139,8 +139,13 @@ namespace SimpleMusicPlayer.ViewModels
 
             OnPropertyChanged(nameof(PlaylistVM));
             OnPropertyChanged(nameof(PlaylistName));
-            ShowSong(null);
-            IsPlaying = false;
+            // A page made while the playlist plays, after a rotation say, shows it playing.
+            ShowSong(playlist.GetCurrentSong());
+            IsPlaying = playlist.GetPlaylistState() == PlaylistState.Playing;
+            if (IsPlaying)
+            {
+                StartTimer();
+            }
         }
 
         private void Playlist_PlaylistChanged(PlaylistState state, EventArgs args)
