@@ -132,6 +132,22 @@ namespace SimpleMusicPlayer.Tests
         }
 
         [Fact]
+        public void PickMusicWalksUpToTheTopLevelAndBackLeavesItThere()
+        {
+            string storage = Phone.NewStorage();
+            string external = Path.Combine(storage, "external");
+            Directory.CreateDirectory(Path.Combine(external, "Other"));
+            var screens = Phone.Run(Phone.Forms, storage, "tap add_button_1.png", "tap Top", "tap Other", "back", "tap Go back",
+                "tap Music", "tap Home", "back");
+
+            Assert.Contains("Label \"" + Path.Combine(external, "Other") + "\"", screens[3]);
+            Assert.Contains("Label \"" + external + "\"", screens[4]);
+            Assert.Contains("Label \"SD card\"", screens[5]);
+            Assert.Contains("Label \"SD card\"", screens[7]);
+            Assert.Contains("searchButton ImageButton", screens[8]);
+        }
+
+        [Fact]
         public void PickedFoldersAreWalkedElevenLevelsDeepForMusicOnly()
         {
             string storage = Phone.NewStorage();

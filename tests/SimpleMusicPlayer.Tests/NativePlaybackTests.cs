@@ -1,5 +1,10 @@
+using System.Collections;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using com.renvetro.simplemusicplayer;
+using com.renvetro.simplemusicplayer.Fragments;
 using Xunit;
 
 namespace SimpleMusicPlayer.Tests
@@ -68,7 +73,9 @@ namespace SimpleMusicPlayer.Tests
             Assert.Matches("<SongTitle>" + title + "</SongTitle>(.|\\n)*?<Priority>3</Priority>",
                 File.ReadAllText(Path.Combine(NativeJobTests.FilesDir(storage), "playlists.xml")));
 
-            Assert.Contains("ToggleButton shuffle on", Run(storage)[0]);
+            string restarted = Run(storage)[0];
+            Assert.Contains("ToggleButton shuffle on", restarted);
+            Assert.Contains(Title(screens[7]), restarted);
             Assert.Contains("ToggleButton shuffle off", Run(storage, "tap shuffle")[1]);
             Assert.Contains("<Shuffle>false</Shuffle>", File.ReadAllText(Path.Combine(NativeJobTests.FilesDir(storage), "SavedState.xml")));
         }
@@ -104,6 +111,25 @@ namespace SimpleMusicPlayer.Tests
             Assert.DoesNotContain("<SongTitle>" + removed + "</SongTitle>", File.ReadAllText(Path.Combine(NativeJobTests.FilesDir(storage), "music.xml")));
             var search = Run(storage, "tap Music Search", "tap Internal", "hold Music", "tap Search", "tap Music Search");
             Assert.Contains("TextView txtSearchSkipped \"4\"", search[5]);
+        }
+
+        [Fact]
+        public void APlaylistShuffleHoldsEachSongOnceForEachPriorityLevel()
+        {
+            var activity = new MainActivity { nowPlayingList = new ArrayList(), nowPlayingIsPlaylist = true };
+            var songs = new DataTable();
+            songs.Columns.Add("SongTitle");
+            songs.Columns.Add("Priority", typeof(int));
+            songs.Rows.Add("A", 1);
+            songs.Rows.Add("B", 3);
+            songs.Rows.Add("C", 2);
+            activity.nowPlayingSongs = songs.Select();
+            var nowPlaying = new NowPlaying();
+            typeof(NowPlaying).GetField("myActivity", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(nowPlaying, activity);
+
+            nowPlaying.updateNowPlayingShuffleIndexList(true, "A");
+
+            Assert.Equal(new[] { 0, 1, 1, 1, 2, 2 }, activity.nowPlayingList.Cast<int>().OrderBy(i => i));
         }
 
         [Fact]
