@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
@@ -148,21 +149,19 @@ namespace Xamarin.Forms
         }
     }
 
-    /// <summary>Application.Properties, kept as text in the app's private folder.</summary>
+    /// <summary>Application.Properties, kept as JSON in the app's private folder.</summary>
     class StandInDeserializer : IDeserializer
     {
-        private static string FilePath { get { return Path.Combine(StandIn.Os.App.DataFolder, "PropertyStore.forms"); } }
+        private static string FilePath { get { return Path.Combine(StandIn.Os.App.DataFolder, "PropertyStore.json"); } }
 
         public Task<IDictionary<string, object>> DeserializePropertiesAsync()
         {
             IDictionary<string, object> properties = new Dictionary<string, object>();
             if (File.Exists(FilePath))
             {
-                foreach (string line in File.ReadAllLines(FilePath))
+                foreach (var pair in JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)))
                 {
-                    int split = line.IndexOf('=');
-                    properties[Uri.UnescapeDataString(line.Substring(0, split))] =
-                        line.Length == split + 1 ? null : Uri.UnescapeDataString(line.Substring(split + 2));
+                    properties[pair.Key] = pair.Value;
                 }
             }
             return Task.FromResult(properties);
@@ -170,8 +169,7 @@ namespace Xamarin.Forms
 
         public Task SerializePropertiesAsync(IDictionary<string, object> properties)
         {
-            File.WriteAllLines(FilePath, properties.Select(p => Uri.EscapeDataString(p.Key) + "="
-                + (p.Value == null ? "" : "'" + Uri.EscapeDataString(p.Value.ToString()))));
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(properties.ToDictionary(p => p.Key, p => p.Value as string)));
             return Task.CompletedTask;
         }
     }

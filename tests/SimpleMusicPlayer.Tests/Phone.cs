@@ -15,9 +15,25 @@ namespace SimpleMusicPlayer.Tests
         public const string Forms = "SimpleMusicPlayer.Droid";
         public const string Native = "com.renvetro.simplemusicplayer";
 
+        // Each test run keeps its storages in a folder named after its process; a later run
+        // deletes the folders of runs that have ended.
+        private static readonly string root = Path.Combine(Path.GetTempPath(), "smp-tests");
+
+        static Phone()
+        {
+            Directory.CreateDirectory(root);
+            foreach (string folder in Directory.GetDirectories(root))
+            {
+                if (int.TryParse(Path.GetFileName(folder), out int id) && !Process.GetProcesses().Any(p => p.Id == id))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
         public static string NewStorage()
         {
-            string storage = Path.Combine(Path.GetTempPath(), "smp-" + Guid.NewGuid().ToString("N"));
+            string storage = Path.Combine(root, Environment.ProcessId.ToString(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(storage, "external", "Music"));
             return storage;
         }
