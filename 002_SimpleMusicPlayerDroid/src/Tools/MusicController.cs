@@ -10,6 +10,7 @@ using Android.Support.V4.Media.Session;
 using Android.Support.V4.Media;
 
 [assembly: Xamarin.Forms.Dependency(typeof(SimpleMusicPlayer.Droid.Tools.MusicController))]
+
 namespace SimpleMusicPlayer.Droid.Tools
 {
 	/// <summary>
