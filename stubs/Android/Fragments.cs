@@ -112,8 +112,6 @@ namespace Android.Support.V4.App
             this.manager = manager;
         }
 
-        internal FragmentManager Manager { get { return manager; } }
-
         public FragmentTransaction Remove(Fragment fragment)
         {
             actions.Add(() => (fragment as DialogFragment)?.Dismiss());

@@ -6,13 +6,9 @@ using System.Threading.Tasks;
 
 namespace Java.Lang
 {
-    public class Object : IDisposable
+    public class Object
     {
         public Class Class { get { return Class.FromType(GetType()); } }
-
-        public virtual void Dispose()
-        {
-        }
 
         public static implicit operator Object(string value)
         {

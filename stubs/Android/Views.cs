@@ -363,10 +363,6 @@ namespace Android.Views
                 text.Text = TextOf((string)element.Attribute(Android + "text")) ?? "";
                 text.Hint = TextOf((string)element.Attribute(Android + "hint"));
             }
-            if (view is Widget.ImageView image)
-            {
-                image.Source = (string)element.Attribute(Android + "src");
-            }
             foreach (XElement child in element.Elements())
             {
                 ((ViewGroup)view).AddView(Build(child));
@@ -459,8 +455,6 @@ namespace Android.Widget
     {
         public ImageView(Context context) : base(context) { }
 
-        /// <summary>The android:src of the layout.</summary>
-        public string Source { get; set; }
         public Bitmap Bitmap { get; private set; }
 
         public void SetImageBitmap(Bitmap bitmap)
