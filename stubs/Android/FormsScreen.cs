@@ -360,14 +360,19 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// "A/B" names B inside the row or view named A; a name is an x:Name, a text, an image
-        /// file (with or without its extension) or a row's text.
+        /// "A/B" names B inside the row or view named A, unless a row or view is named "A/B" whole;
+        /// a name is an x:Name, a text, an image file (with or without its extension) or a row's text.
         /// </summary>
         private bool Find(Element root, string target, out Element found, out Cell cell)
         {
+            return Find(root, new[] { target }, out found, out cell)
+                || (target.Contains("/") && Find(root, target.Split(new[] { '/' }, 2), out found, out cell));
+        }
+
+        private bool Find(Element root, string[] parts, out Element found, out Cell cell)
+        {
             found = null;
             cell = null;
-            string[] parts = target.Split(new[] { '/' }, 2);
             foreach (var (element, inCell) in Visible(root, null))
             {
                 if (parts.Length == 2)
@@ -382,7 +387,7 @@ namespace Xamarin.Forms.Platform.Android
                     }
                     continue;
                 }
-                if (IsNamed(element, target))
+                if (IsNamed(element, parts[0]))
                 {
                     found = element;
                     cell = inCell;

@@ -367,7 +367,7 @@ namespace Android.Support.V4.View
             {
                 AddView(page);
             }
-            Populate();
+            ((global::Android.App.Activity)Context).WhenResumed(Populate);
         }
 
         public void SetCurrentItem(int item, bool smoothScroll)

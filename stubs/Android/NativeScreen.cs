@@ -202,9 +202,15 @@ namespace StandIn
             return false;
         }
 
+        /// <summary>A target that names a row or view whole is taken whole; only one that doesn't is ROW/X.</summary>
         private static bool InViews(View root, string command, string target, string text)
         {
-            string[] parts = target.Split(new[] { '/' }, 2);
+            return InViews(root, command, new[] { target }, text)
+                || (target.Contains("/") && InViews(root, command, target.Split(new[] { '/' }, 2), text));
+        }
+
+        private static bool InViews(View root, string command, string[] parts, string text)
+        {
             foreach (var (view, list, position) in Visible(root))
             {
                 if (list != null && Visible(view).Any(v => IsNamed(v.view, parts[0])))
@@ -217,7 +223,7 @@ namespace StandIn
                     }
                     return Act(command, view, list, position, text);
                 }
-                if (list == null && parts.Length == 1 && IsNamed(view, target))
+                if (list == null && parts.Length == 1 && IsNamed(view, parts[0]))
                 {
                     return Act(command, view, null, 0, text);
                 }

@@ -74,6 +74,19 @@ namespace SimpleMusicPlayer.Tests
         }
 
         [Fact]
+        public void StartRestoresTheLastSavedSelection()
+        {
+            string storage = StorageWithLibrary();
+            File.WriteAllText(Path.Combine(FilesDir(storage), "SavedState.xml"),
+                "<SavedState><CurState><Type>Playlist</Type><Name>All Songs</Name><Song>Song B</Song><Shuffle>false</Shuffle></CurState></SavedState>");
+            var screens = Run(storage, "tap playpause");
+
+            Assert.Contains("TextView lblSongTitle \"Song B\"", screens[0]);
+            Assert.Contains("Sound: b.mp3", screens[1]);
+            Assert.DoesNotContain("PlayPlaylist", File.ReadAllText(Path.Combine(Backup(storage), "logfile.txt")));
+        }
+
+        [Fact]
         public void SearchAddsTheSongsOfAFolderAndSkipsKnownOnes()
         {
             string storage = StorageWithSongs();
@@ -88,9 +101,10 @@ namespace SimpleMusicPlayer.Tests
             Assert.Contains("First/AlbumArtSmall.jpg</AlbumArt>", music);
             Assert.Contains("<Name>All Songs</Name>", File.ReadAllText(Path.Combine(FilesDir(storage), "playlists.xml")));
 
-            var again = Run(storage, "tap Music Search", "tap Internal", "tap Music", "tap Search", "tap Music Search");
-            Assert.Contains("TextView txtSearchFound \"0\"", again[5]);
-            Assert.Contains("TextView txtSearchSkipped \"4\"", again[5]);
+            var again = Run(storage, "tap Music Search", "tap Internal", "tap Music", "tap ../", "tap Music", "tap Search", "tap Music Search");
+            Assert.Contains("  - ../\n  - Music\n", again[4]);
+            Assert.Contains("TextView txtSearchFound \"0\"", again[7]);
+            Assert.Contains("TextView txtSearchSkipped \"4\"", again[7]);
         }
 
         [Fact]
