@@ -148,6 +148,7 @@ namespace Android.Support.V4.Media.Session
         public const int StateStopped = 1;
         public const int StatePaused = 2;
         public const int StatePlaying = 3;
+        public const int StateBuffering = 6;
         public const int StateSkippingToPrevious = 9;
         public const int StateSkippingToNext = 10;
 

@@ -47,6 +47,19 @@ namespace SimpleMusicPlayer.Tests
         }
 
         [Fact]
+        public void AListOrSongStartedWhileAnotherPlaysIsShownAndPlayedFromItsStart()
+        {
+            var screens = Run(NativeJobTests.StorageWithLibrary(), PlaySecondAlbum.Concat(new[] { "wait 1000" }).Concat(PlaySecondAlbum)
+                .Concat(new[] { "wait 1000", "tap Music Library", "tap Songs", "tap Song D/imageOptions", "tap Play Song" }).ToArray());
+
+            Assert.Equal(Title(screens[4]), Title(screens[10]));
+            Assert.Contains("TextView position \"0:01\"", screens[10]);
+            Assert.Equal(screens[5].Split('\n').First(line => line.StartsWith("Sound:")), screens[10].Split('\n').First(line => line.StartsWith("Sound:")));
+            Assert.Contains("TextView lblSongTitle \"Song D\"", screens[14]);
+            Assert.Contains("Sound: d.mp3", screens[14]);
+        }
+
+        [Fact]
         public void NextPreviousAndAFinishedSongGoOnThroughTheList()
         {
             var screens = Run(NativeJobTests.StorageWithLibrary(), PlaySecondAlbum.Concat(new[] { "tap next", "tap next", "tap previous", "wait 6000" }).ToArray());

@@ -40,6 +40,8 @@ namespace com.renvetro.simplemusicplayer.Services
         private string curSong, curAlbumArt, nextSong, nextAlbumArt, prevSong, prevAlbumArt;
         // The file the player holds.
         private string playingSong;
+        // True from setNextSong until the main loop turns, while cur is the song just handed over.
+        private bool handedOver;
 
         public event StatusChangedEventHandler StatusChanged;
         public event CoverReloadedEventHandler CoverReloaded;
@@ -120,6 +122,8 @@ namespace com.renvetro.simplemusicplayer.Services
             curAlbumArt = curArt;
             nextSong = next;
             nextAlbumArt = nextArt;
+            handedOver = true;
+            handler.PostDelayed(() => handedOver = false, 0);
         }
 
         public void setPrevSong(string prev, string prevArt)
@@ -180,11 +184,15 @@ namespace com.renvetro.simplemusicplayer.Services
 
         /// <summary>
         /// When cur is the song playing, prev takes it and cur takes next, and SkippingToNext lets
-        /// Now Playing step its list and hand the new next. A cur that was just handed over is
-        /// played as it is.
+        /// Now Playing step its list and hand the new next. A cur that was just handed over (a new
+        /// list or song) is played as it is, also when it is the song playing.
         /// </summary>
         public Task PlayNext()
         {
+            if (handedOver)
+            {
+                return StartSong();
+            }
             if (nextSong == null)
             {
                 return NoOtherSong();
@@ -252,6 +260,9 @@ namespace com.renvetro.simplemusicplayer.Services
                 }
                 playingSong = curSong;
                 mediaPlayer.SetDataSource(curSong);
+                // Each song passes through Buffering, so a song started while another plays
+                // changes the state too.
+                UpdatePlaybackState(PlaybackStateCompat.StateBuffering);
                 mediaPlayer.Prepare();
                 mediaPlayer.Start();
                 Buffering?.Invoke(this, EventArgs.Empty);
