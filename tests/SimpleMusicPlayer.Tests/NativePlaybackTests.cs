@@ -22,7 +22,12 @@ namespace SimpleMusicPlayer.Tests
 
         static string Title(string screen)
         {
-            return screen.Split('\n').First(line => line.StartsWith("TextView lblSongTitle"));
+            return Line(screen, "TextView lblSongTitle");
+        }
+
+        static string Line(string screen, string start)
+        {
+            return screen.Split('\n').First(line => line.StartsWith(start));
         }
 
         static readonly string[] PlaySecondAlbum = { "tap Music Library", "tap Albums", "tap Second Album/imageOptions", "tap Play Album" };
@@ -54,7 +59,7 @@ namespace SimpleMusicPlayer.Tests
 
             Assert.Equal(Title(screens[4]), Title(screens[10]));
             Assert.Contains("TextView position \"0:01\"", screens[10]);
-            Assert.Equal(screens[5].Split('\n').First(line => line.StartsWith("Sound:")), screens[10].Split('\n').First(line => line.StartsWith("Sound:")));
+            Assert.Equal(Line(screens[5], "Sound:"), Line(screens[10], "Sound:"));
             Assert.Contains("TextView lblSongTitle \"Song D\"", screens[14]);
             Assert.Contains("Sound: d.mp3", screens[14]);
         }
