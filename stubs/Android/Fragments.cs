@@ -84,6 +84,7 @@ namespace Android.Support.V4.App
         /// <summary>The fragment loses its view and stays in the manager, to be attached again.</summary>
         internal void Detach(Fragment fragment)
         {
+            fragment.OnDestroyView();
             fragment.View = null;
             fragment.Paused();
         }
@@ -152,6 +153,7 @@ namespace Android.Support.V4.App
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) { return null; }
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }
         public virtual void OnResume() { }
+        public virtual void OnDestroyView() { }
         public virtual void OnConfigurationChanged(Content.Res.Configuration newConfig) { }
 
         public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }

@@ -127,6 +127,9 @@ namespace Java.IO
         }
 
         public FileDescriptor FD { get; }
+
+        /// <summary>Nothing to close: the stand-in stream holds only its path, no open file.</summary>
+        public void Close() { }
     }
 
     /// <summary>

@@ -58,10 +58,11 @@ namespace SimpleMusicPlayer.Tests
             string storage = StorageWithSongs();
             AddAlbum(storage);
 
-            string edited = Phone.Last(Phone.Forms, storage, "tap setting_button", "tap Edit list",
-                "tap Song C/up_button.png", "tap Song A/remove_button.png", "tap Song B/down_button.png", "tap Done");
+            string edited = Phone.Last(Phone.Forms, storage, "tap Song B", "tap setting_button", "tap Edit list",
+                "tap Song C/up_button.png", "tap Song A/remove_button.png", "tap Song B/down_button.png", "tap Done", "tap forwardbutton.png");
             Assert.True(edited.IndexOf("Song B") < edited.IndexOf("Song C"));
             Assert.DoesNotContain("Song A", edited);
+            Assert.Equal("Label \"Song C\"", FormsPlaybackTests.Playing(edited));
             string playlist = File.ReadAllText(Phone.FormsData(storage, "Documents/playlist.xml"));
             Assert.True(playlist.IndexOf("Song B") < playlist.IndexOf("Song C"));
 

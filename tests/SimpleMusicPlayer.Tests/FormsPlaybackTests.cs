@@ -23,7 +23,7 @@ namespace SimpleMusicPlayer.Tests
             return storage;
         }
 
-        static string Playing(string screen)
+        internal static string Playing(string screen)
         {
             return screen.Split('\n').Select(line => line.Trim()).Where(line => line.StartsWith("Label \"Song")).Last();
         }

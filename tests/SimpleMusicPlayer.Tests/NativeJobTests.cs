@@ -1,6 +1,7 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using com.renvetro.simplemusicplayer;
 using Xunit;
 
@@ -77,13 +78,18 @@ namespace SimpleMusicPlayer.Tests
         public void StartRestoresTheLastSavedSelection()
         {
             string storage = StorageWithLibrary();
+            var titles = Regex.Matches(File.ReadAllText(Path.Combine(FilesDir(storage), "playlists.xml")), "<SongTitle>(.*)</SongTitle>")
+                .Select(match => match.Groups[1].Value).ToList();
             File.WriteAllText(Path.Combine(FilesDir(storage), "SavedState.xml"),
-                "<SavedState><CurState><Type>Playlist</Type><Name>All Songs</Name><Song>Song B</Song><Shuffle>false</Shuffle></CurState></SavedState>");
-            var screens = Run(storage, "tap playpause");
+                "<SavedState><CurState><Type>Playlist</Type><Name>All Songs</Name><Song>" + titles[1] + "</Song><Shuffle>false</Shuffle></CurState></SavedState>");
+            var screens = Run(storage, "tap previous", "tap playpause");
 
-            Assert.Contains("TextView lblSongTitle \"Song B\"", screens[0]);
-            Assert.Contains("Sound: b.mp3", screens[1]);
-            Assert.DoesNotContain("PlayPlaylist", File.ReadAllText(Path.Combine(Backup(storage), "logfile.txt")));
+            Assert.Contains("TextView lblSongTitle \"" + titles[1] + "\"", screens[0]);
+            Assert.Contains("TextView lblSongTitle \"" + titles[0] + "\"", screens[1]);
+            Assert.Contains("Sound: " + titles[0].Substring(5).ToLower() + ".mp3", screens[2]);
+            string log = File.ReadAllText(Path.Combine(Backup(storage), "logfile.txt"));
+            Assert.DoesNotContain("PlayPlaylist", log);
+            Assert.DoesNotContain("updatePreviousSong", log);
         }
 
         [Fact]
@@ -101,17 +107,20 @@ namespace SimpleMusicPlayer.Tests
             Assert.Contains("First/AlbumArtSmall.jpg</AlbumArt>", music);
             Assert.Contains("<Name>All Songs</Name>", File.ReadAllText(Path.Combine(FilesDir(storage), "playlists.xml")));
 
-            var again = Run(storage, "tap Music Search", "tap Internal", "tap Music", "tap ../", "tap Music", "tap Search", "tap Music Search");
-            Assert.Contains("  - ../\n  - Music\n", again[4]);
-            Assert.Contains("TextView txtSearchFound \"0\"", again[7]);
-            Assert.Contains("TextView txtSearchSkipped \"4\"", again[7]);
+            var again = Run(storage, "tap Music Search", "tap Internal", "tap Search", "tap Music Search", "tap Music", "tap ../",
+                "tap ../", "hold Internal", "tap Search", "tap Music Search");
+            Assert.Contains("TextView txtSearchSkipped \"4\"", again[4]);
+            Assert.Contains("  - ../\n  - Music\n", again[6]);
+            Assert.Contains("TextView txtSearchFound \"0\"", again[10]);
+            Assert.Contains("TextView txtSearchSkipped \"4\"", again[10]);
+            Assert.DoesNotContain("FindMusicFiles", File.ReadAllText(Path.Combine(Backup(storage), "logfile.txt")));
         }
 
         [Fact]
         public void LibraryListsHaveLetterHeadersAndExpand()
         {
             var screens = Run(StorageWithLibrary(), "tap Music Library", "tap Artists", "tap Artist Y", "tap - Second Album",
-                "tap Artist Z", "tap Playlists", "tap All Songs");
+                "tap Artist Z", "tap Playlists", "tap All Songs", "tap Song A");
 
             Assert.Contains("  - S\n  - Song A | Artist X", screens[1]);
             Assert.Contains("  - A\n  - Artist X | 1 album", screens[2]);
@@ -119,6 +128,14 @@ namespace SimpleMusicPlayer.Tests
             Assert.Contains("  - Second Album | Artist Y | ImageView imageOptions\n  -   - Song ", screens[4]);
             Assert.DoesNotContain("No Album Exists", screens[4]);
             Assert.Contains("  - All Songs |  | ImageView imageOptions\n  - Song", screens[7]);
+            Assert.Contains("  - All Songs |  | ImageView imageOptions", screens[8]);
+
+            string storage = Phone.NewStorage();
+            Songs.Write(Path.Combine(storage, "external", "Music", "One", "a.mp3"), "Same", "Alpha", "Gold");
+            Songs.Write(Path.Combine(storage, "external", "Music", "Two", "b.mp3"), "Same", "Beta", "Gold");
+            Songs.Write(Path.Combine(storage, "external", "Music", "Two", "c.mp3"), "Song C", "Beta", "Second Album");
+            string gold = Run(storage, SearchMusic.Concat(new[] { "tap Albums", "tap Gold" }).ToArray())[6];
+            Assert.Matches("  - Gold \\| \\w+ \\| ImageView imageOptions\n  -   - Same\n  -   - Same\n  - Gold \\| \\w+ \\| ImageView imageOptions\n  - S\n  - Second Album", gold);
         }
 
         [Fact]
@@ -129,7 +146,8 @@ namespace SimpleMusicPlayer.Tests
                 "type txtIDName Road", "tap OK", "tap Playlists", "tap Road/imageOptions", "tap Rename Playlist",
                 "type txtIDName Trip", "tap OK", "tap Trip/imageOptions", "tap New Playlist", "type txtIDName Spare", "tap OK",
                 "tap Playlists", "tap Songs", "tap Song D/imageOptions", "tap Remove Song", "tap Artists",
-                "tap Songs", "tap Song B/imageOptions", "tap Play Song");
+                "tap Songs", "tap Song B/imageOptions", "tap Play Song",
+                "tap Music Library", "tap Playlists", "tap Trip/imageOptions", "tap Rename Playlist", "type txtIDName Trip", "tap OK");
 
             Assert.Contains("Menu: Play Song | Add to Playlist | Remove Song", screens[2]);
             Assert.Contains("- Create New\n    - All Songs", screens[3]);

@@ -116,6 +116,17 @@ namespace SimpleMusicPlayer.Tests
             string song = "<SongTitle>" + removed.Split('"')[1] + "</SongTitle>";
             Assert.DoesNotContain(song, File.ReadAllText(Path.Combine(NativeJobTests.FilesDir(storage), "playlists.xml")));
             Assert.Contains(song, File.ReadAllText(Path.Combine(NativeJobTests.FilesDir(storage), "music.xml")));
+
+            storage = NativeJobTests.StorageWithLibrary();
+            var last = Run(storage, "tap Music Library", "tap Playlists", "tap All Songs/imageOptions", "tap Play Playlist",
+                "tap next", "tap next", "tap next", "tap cmdRemove", "tap Remove from playlist", "tap Yes", "tap next");
+            Assert.Equal(Title(last[4]), Title(last[10]));
+            Assert.Equal(Title(last[5]), Title(last[11]));
+            Assert.DoesNotContain("removeFromPlaylist", File.ReadAllText(Path.Combine(storage, "external", "SMPBackup", "logfile.txt")));
+
+            Run(storage, "tap Music Library", "tap Song A/imageOptions", "tap Add to Playlist", "tap Create New", "type txtIDName Road",
+                "tap OK", "tap Playlists", "tap Road/imageOptions", "tap Play Playlist", "tap cmdRemove", "tap Remove from playlist", "tap Yes");
+            Assert.Matches("<Name>Road</Name>\\s*</Playlist>", File.ReadAllText(Path.Combine(NativeJobTests.FilesDir(storage), "playlists.xml")));
         }
 
         [Fact]
@@ -148,6 +159,24 @@ namespace SimpleMusicPlayer.Tests
             nowPlaying.updateNowPlayingShuffleIndexList(true, "A");
 
             Assert.Equal(new[] { 0, 1, 1, 1, 2, 2 }, activity.nowPlayingList.Cast<int>().OrderBy(i => i));
+        }
+
+        [Fact]
+        public void ASongTitleTwiceInTheLibraryGivesTheCurrentAndTheNextSong()
+        {
+            var activity = new MainActivity { AllArtists = new DataSet(), curPlayingSong = "old.mp3" };
+            DataTable songs = activity.AllArtists.Tables.Add("Song");
+            songs.Columns.Add("SongTitle");
+            songs.Columns.Add("Path");
+            songs.Columns.Add("AlbumArt");
+            songs.Rows.Add("Same", "alpha.mp3", "");
+            songs.Rows.Add("Same", "beta.mp3", "");
+
+            activity.SetSongUrls("Same", "Same");
+
+            Assert.Equal("old.mp3", activity.prevPlayingSong);
+            Assert.Equal("alpha.mp3", activity.curPlayingSong);
+            Assert.Equal("beta.mp3", activity.nextPlayingSong);
         }
 
         [Fact]

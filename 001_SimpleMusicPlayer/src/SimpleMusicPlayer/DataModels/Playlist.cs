@@ -494,6 +494,9 @@ namespace SimpleMusicPlayer.DataModels
 
             songList.RemoveAt(pos);
             songList.Insert(newPos, song);
+            // The current song keeps its place in the order wherever the move put it.
+            if (IsInList(currentSong))
+                currentSongPosition = FindSongPos(currentSong);
             MusicPlayerService.Instance.XmlHandler.MoveSong(song, newPos, _name);
             OnSongListChanged(SongListState.Moved);
         }
@@ -504,6 +507,10 @@ namespace SimpleMusicPlayer.DataModels
 
             song.PrepareToDispose();
             songList.RemoveAt(pos);
+            // The songs after it move up a place. When the current song itself goes, the one
+            // after it comes next.
+            if (pos <= currentSongPosition)
+                currentSongPosition--;
 
             MusicPlayerService.Instance.XmlHandler.RemoveSongFromPlaylist(song, _name);
         }

@@ -167,6 +167,11 @@ namespace SimpleMusicPlayer.Tools
             // Each folder listing is awaited before its entries are visited, keeping depth-first
             // order.
             IList<IFolderItem> folderContent = await folderItem.GetFolderContentAsync();
+            // A folder that can't be listed gives null and adds nothing.
+            if (folderContent == null)
+            {
+                return;
+            }
 
             foreach(IFolderItem nested in folderContent)
             {

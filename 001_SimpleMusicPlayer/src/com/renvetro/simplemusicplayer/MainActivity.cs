@@ -761,20 +761,23 @@ namespace com.renvetro.simplemusicplayer
         }
 
         /// <summary>
-        /// Scans the library Song table by title. The first branch also runs when both titles are
-        /// equal, so a one-song list never sets the next song. Without a second match the scan runs
-        /// to the end and leaves next* values unchanged.
+        /// Scans the library Song table by title. The first match sets the current song and a later
+        /// row with the same title can only be the next song, so a one-song list never sets the
+        /// next song. Without a second match the scan runs to the end and leaves next* values
+        /// unchanged.
         /// </summary>
         public void SetSongUrls(string songTitle, string nextSong)
         {
             int isSet = 0;
+            bool curSet = false;
 
             try
             {
                 for (int i = 0; i < AllArtists.Tables["Song"].Rows.Count; i++)
                 {
-                    if (string.Compare(songTitle, AllArtists.Tables["Song"].Rows[i]["SongTitle"].ToString()) == 0)
+                    if (!curSet && string.Compare(songTitle, AllArtists.Tables["Song"].Rows[i]["SongTitle"].ToString()) == 0)
                     {
+                        curSet = true;
                         // The previous song takes the old current values before they are
                         // overwritten.
                         prevPlayingSong = curPlayingSong;

@@ -100,7 +100,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
             if (convertView != null)
             {
                 //A recycled view is only reused when it was inflated for the same kind of row.
-                if (type == TYPE_SONG_GROUP_TITLE && ((ViewHolder)convertView.Tag).text2 == null)
+                if (type == TYPE_SONG_GROUP_TITLE && ((ViewHolder)convertView.Tag).text.Id == Resource.Id.music_group_name)
                 {
                     canReuseView = true;
                 }

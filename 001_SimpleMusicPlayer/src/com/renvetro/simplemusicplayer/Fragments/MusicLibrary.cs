@@ -521,10 +521,11 @@ namespace com.renvetro.simplemusicplayer.Fragments
         {
             try
             {
-                int iCount = 0;
-                // Any existing playlist that already has the new name is deleted first, so the
-                // rename does not leave two playlists with that name.
-                while (iCount < myActivity.AllPlaylists.Tables["Playlist"].Rows.Count)
+                int iCount = myActivity.AllPlaylists.Tables["Playlist"].Rows.Count - 1;
+                // The name dialog has just added an empty playlist with the new name at the end,
+                // so the last playlist with that name is deleted first. A playlist that had the
+                // name before, the renamed one included, keeps its songs.
+                while (iCount >= 0)
                 {
                     if (string.Compare(myActivity.mlSelectedPlaylist,
                         myActivity.AllPlaylists.Tables["Playlist"].Rows[iCount]["Name"].ToString()) == 0)
@@ -532,7 +533,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
                         myActivity.AllPlaylists.Tables["Playlist"].Rows[iCount].Delete();
                         break;
                     }
-                    iCount++;
+                    iCount--;
                 }
                 iCount = 0;
                 // Then the row with the old name takes the new name; if the old name is not found,
@@ -744,7 +745,9 @@ namespace com.renvetro.simplemusicplayer.Fragments
                         iCount++;
                     }
                 }
-                else
+                // A name that is no playlist, such as a tapped song row, shows the playlists
+                // collapsed.
+                if (songRows == null)
                 {
                     numSongs = myActivity.AllPlaylists.Tables["Playlist"].Rows.Count;
                 }
@@ -990,6 +993,9 @@ namespace com.renvetro.simplemusicplayer.Fragments
                             // following album goes after them.
                             strArray[++iCount] = new ListViewItem(songString[x].ToString(), CustomAdapter.TYPE_SUB_GROUP);
                         }
+                        // songString holds the songs of every album with this title, so only the
+                        // first such album row is expanded.
+                        showSongs = false;
                     }
                     else
                     {

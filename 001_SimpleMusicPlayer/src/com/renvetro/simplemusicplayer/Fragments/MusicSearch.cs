@@ -27,6 +27,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
 
         private FileListAdapter _adapter;
         private DirectoryInfo _directory;
+        private bool searching;
         /// <summary>
         /// This holds the path for each list row, so curVisibleThings[i] is the target of row i.
         /// The displayed names can differ, but both lists must always be filled together and in the
@@ -57,8 +58,9 @@ namespace com.renvetro.simplemusicplayer.Fragments
         {
             AdapterContextMenuInfo info = (AdapterContextMenuInfo)item.MenuInfo;
             // The menu position indexes curVisibleThings, so the search covers the folder behind
-            // the long-pressed row.
-            FindMusicFiles(curVisibleThings[info.Position]);
+            // the long-pressed row; the up row stands for the folder above the one shown.
+            string folder = curVisibleThings[info.Position];
+            FindMusicFiles(String.Compare("../", folder) == 0 ? _directory.Parent.FullName : folder);
             return base.OnContextItemSelected(item);
         }
 
@@ -340,6 +342,8 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     if (songArtist == null || songArtist.Length == 0)
                         songArtist = metaData.ExtractMetadata(Android.Media.MetadataKey.Artist);
                     songAlbum = metaData.ExtractMetadata(Android.Media.MetadataKey.Album);
+                    metaData.Release();
+                    inputStream.Close();
 
                     // The exclusion and known-song checks use the raw album tag, before an empty
                     // album becomes "No Album Exists".
@@ -425,6 +429,11 @@ namespace com.renvetro.simplemusicplayer.Fragments
         {
             string[] mp3Files;
             string[] wmaFiles;
+            // A search started while another one runs is dropped, so two searches never add rows
+            // at once.
+            if (searching)
+                return;
+            searching = true;
             try
             {
                 DirectoryInfo dir = new DirectoryInfo(directory);
@@ -457,6 +466,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     File.AppendAllText(myActivity.logFile, line);
                 }
             }
+            searching = false;
         }
 
         /// <summary>
@@ -469,12 +479,12 @@ namespace com.renvetro.simplemusicplayer.Fragments
             {
                 curVisibleThings.Clear();
                 visibleThings.Add(myActivity.defaultDirsNames[0]);
-                curVisibleThings.Add(myActivity.defaultDirsNames[0]);
+                curVisibleThings.Add(myActivity.defaultDirs[0]);
                 // This compares against the text "null", not a null reference.
                 if (String.Compare("null", myActivity.defaultDirsNames[1]) != 0)
                 {
                     visibleThings.Add(myActivity.defaultDirsNames[1]);
-                    curVisibleThings.Add(myActivity.defaultDirsNames[1]);
+                    curVisibleThings.Add(myActivity.defaultDirs[1]);
 
                 }
                 _adapter.AddDirectoryContents(visibleThings);
@@ -523,10 +533,9 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     // This drops the last character, then trims back to the previous '/'. For
                     // example, "/storage/x/Music" becomes "/storage/x/". A full path with no '/'
                     // before it would run out of characters.
-                    LastDir = LastDir.Substring(0, LastDir.Length - 1);
-                    while (LastDir[LastDir.Length - 1] != '/')
-                        LastDir = LastDir.Substring(0, LastDir.Length - 1);
-                    LookupDir = LastDir;
+                    LookupDir = LastDir.Substring(0, LastDir.Length - 1);
+                    while (LookupDir[LookupDir.Length - 1] != '/')
+                        LookupDir = LookupDir.Substring(0, LookupDir.Length - 1);
                 }
                 else
                     LookupDir = directory;
@@ -539,9 +548,8 @@ namespace com.renvetro.simplemusicplayer.Fragments
                 else
                     dir = new DirectoryInfo(LookupDir);
 
-                LastDir = LookupDir;
                 // This reads one visible entry to test access before the lists are cleared. If
-                // access fails, the current listing stays on screen.
+                // access fails, the current listing and LastDir stay.
                 try
                 {
                     var inf = dir.GetFileSystemInfos().Where((item) => Helpers.IsVisible(item));
@@ -560,6 +568,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     }
                     return;
                 }
+                LastDir = LookupDir;
                 curVisibleThings.Clear();
                 // Index 0 is always the up entry in both lists, so the shown rows and their paths
                 // stay aligned.

@@ -39,6 +39,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
 
         private int lastState = -1;
         private int lastPosition;
+        private System.Timers.Timer ETimer;
 
         public event StatusChangedEventHandler StatusChanged;
         public event CoverReloadedEventHandler CoverReloaded;
@@ -319,7 +320,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
             
             // Every 5000 ms any text the service collected in errorLog is appended to the log
             // file.
-            System.Timers.Timer ETimer = new System.Timers.Timer();//this timer writes errors collected by MediaPlayerService to the log file
+            ETimer = new System.Timers.Timer();//this timer writes errors collected by MediaPlayerService to the log file
             ETimer.Elapsed += new System.Timers.ElapsedEventHandler(ETimer_Elapsed); 
             ETimer.Interval = 5000;
             ETimer.Enabled = true;
@@ -327,13 +328,27 @@ namespace com.renvetro.simplemusicplayer.Fragments
             return view;
         }
 
+        /// <summary>
+        /// The timer and the handlers that OnCreateView made for this view go with it; the next
+        /// OnCreateView makes them again.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            ETimer.Dispose();
+            StatusChanged = null;
+            CoverReloaded = null;
+            Playing = null;
+            Buffering = null;
+            base.OnDestroyView();
+        }
+
         private void ETimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // The buffer is emptied after it is written, so the same text is not appended twice.
+            // The buffer is taken and emptied in one step, so text that the service adds after
+            // that is written on the next tick.
             if (binder.GetMediaPlayerService().errorLog.Length > 0)
             {
-                System.IO.File.AppendAllText(myActivity.logFile, binder.GetMediaPlayerService().errorLog);
-                binder.GetMediaPlayerService().errorLog = "";
+                System.IO.File.AppendAllText(myActivity.logFile, System.Threading.Interlocked.Exchange(ref binder.GetMediaPlayerService().errorLog, ""));
             }
         }
 
@@ -441,6 +456,8 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     // Moving one forward from the new previous lands on the current song, which is
                     // the one whose title, artist and art are shown.
                     prevPosition++;
+                    if (prevPosition == myActivity.nowPlayingSongs.Length)
+                        prevPosition = 0;
 
                     if (myActivity.curPlayingSong == null) //this gets called from the FolderBrowser when the first song plays!
                     {
@@ -813,6 +830,7 @@ namespace com.renvetro.simplemusicplayer.Fragments
         {
             string curPlayingSong = "";
             int curPlayingSongIndex = 0;
+            int waits = 0;
 
             try
             {
@@ -821,7 +839,8 @@ namespace com.renvetro.simplemusicplayer.Fragments
                   to update - we want to wait for that event occur before we go any further*/
                 do
                 {
-                } while (string.Compare(lblSongTitle.Text, song) == 0);//loop until the song changes to another song - don't remove that song
+                    System.Threading.Thread.Sleep(100);
+                } while (string.Compare(lblSongTitle.Text, song) == 0 && ++waits < 20);//wait up to 2 s until the song changes - a next song with the same title never changes it
                 // The title now showing is the song that followed the removed one. The shuffle
                 // rebuild uses it to find its place again.
                 curPlayingSong = lblSongTitle.Text;//we will want to reset the nowPlaying pointer after the removal
@@ -854,21 +873,20 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     // In linear play nowPlayingList is the identity 0..n-1. Dropping its last
                     // entry keeps it the identity for the list that is now one shorter.
                     myActivity.nowPlayingList.RemoveAt(myActivity.nowPlayingList.Count - 1);
-                    // Pulls the pointer back one, with wraparound, because every song after the
-                    // removed one moved down a slot.
-                    if (myActivity.nowPlayingSongIndex > 0)
-                        myActivity.nowPlayingSongIndex = myActivity.nowPlayingSongIndex - 1;
-                    else
-                        myActivity.nowPlayingSongIndex = myActivity.nowPlayingList.Count - 1;
 
                     int curSongPos, nextSongPos, prevSongPos;
                     // After the deletion the song that followed the removed one occupies the
                     // removed one's index, so that index becomes current. With 5 songs and index 2
                     // removed: current 2 (formerly 3), next 3, previous 1.
                     curSongPos = curPlayingSongIndex;
-                    nextSongPos = curPlayingSongIndex + 1;
+                    // After the last song the list goes on from its first.
+                    if (curSongPos >= myActivity.nowPlayingSongs.Length)
+                        curSongPos = 0;
+                    nextSongPos = curSongPos + 1;
                     if (nextSongPos >= myActivity.nowPlayingSongs.Length)
                         nextSongPos = 0;
+                    // The pointer stays one past the current song.
+                    myActivity.nowPlayingSongIndex = nextSongPos;
                     if (curSongPos == 0)
                         prevSongPos = myActivity.nowPlayingList.Count - 1;
                     else
