@@ -233,6 +233,13 @@ namespace Android.Support.V4.Media.Session
             callback.session = this;
         }
         public void SetFlags(int flags) { }
+
+        /// <summary>The session takes no more media buttons and calls no callback.</summary>
+        public void Release()
+        {
+            Active = false;
+            SessionCallback = null;
+        }
         public void SetPlaybackState(PlaybackStateCompat state) { this.state = state; }
         public void SetMetadata(MediaMetadataCompat metadata) { this.metadata = metadata; }
 

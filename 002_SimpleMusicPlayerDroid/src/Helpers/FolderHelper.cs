@@ -71,8 +71,8 @@ namespace SimpleMusicPlayer.Droid.Helpers
 
             if (externalFilesDirs.Any())
             {
-                // Entries can be null when a volume is unavailable, and then AbsolutePath throws.
-                string path = externalFilesDirs.Length > 1 ? externalFilesDirs[1].AbsolutePath : string.Empty;
+                // An entry is null when its volume is unavailable, and then there is no SD card.
+                string path = externalFilesDirs.Length > 1 ? externalFilesDirs[1]?.AbsolutePath ?? string.Empty : string.Empty;
                 if (path != string.Empty)
                 {
                     // If "Android" is absent, IndexOf returns -1 and Substring gets -2, which

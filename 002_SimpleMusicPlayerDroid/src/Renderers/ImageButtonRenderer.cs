@@ -24,7 +24,8 @@ namespace SimpleMusicPlayer.Droid.Renderers
             if (e.NewElement != null)
             {
                 // Control is not null-checked before subscribing, so a missing native control
-                // throws here.
+                // throws here. A renderer handed a new element is already subscribed.
+                Control.Touch -= Control_Touch;
                 Control.Touch += Control_Touch;
             }
 
@@ -35,10 +36,9 @@ namespace SimpleMusicPlayer.Droid.Renderers
                 button = null;
             }
 
-            if (Control != null)
+            // On detach there is no new element to show.
+            if (Control != null && e.NewElement != null)
             {
-                // NewElement is null on detach, so button becomes null and the Source check would
-                // throw.
                 button = (ImageButton)e.NewElement;
 
                 if (button.Source != null)
@@ -68,10 +68,13 @@ namespace SimpleMusicPlayer.Droid.Renderers
 
                     // Grow.
                     Element.ScaleTo(1, 250);
-                    // Click and command fire on Up only. Cancel and other actions restore neither
-                    // opacity nor scale.
+                    // Click and command fire on Up only; Cancel restores the button without them.
                     button.SendClicked();
                     button.SendCommand();
+                    break;
+                case Android.Views.MotionEventActions.Cancel:
+                    Element.Opacity = 1;
+                    Element.ScaleTo(1, 250);
                     break;
             }
         }

@@ -19,7 +19,8 @@ namespace SimpleMusicPlayer.Droid.Renderers
             if (e.NewElement != null)
             {
                 // Control is not null-checked before subscribing, so a missing native control
-                // throws here.
+                // throws here. A renderer handed a new element is already subscribed.
+                Control.Touch -= Control_Touch;
                 Control.Touch += Control_Touch;
             }
 
@@ -30,9 +31,9 @@ namespace SimpleMusicPlayer.Droid.Renderers
                 button = null;
             }
 
-            if (Control != null)
+            // On detach there is no new element to show.
+            if (Control != null && e.NewElement != null)
             {
-                // On detach this sets button to null, because NewElement is null.
                 button = (ImgButton)e.NewElement;
 
                 Element.Opacity = 1;
@@ -56,10 +57,13 @@ namespace SimpleMusicPlayer.Droid.Renderers
                     
                     // Grow.
                     Element.ScaleTo(1, 250);
-                    // Click and command fire on Up only, so a Cancel leaves the image faded and
-                    // shrunk.
+                    // Click and command fire on Up only; Cancel restores the image without them.
                     button.SendClicked();
                     button.SendCommand();
+                    break;
+                case Android.Views.MotionEventActions.Cancel:
+                    Element.Opacity = 1;
+                    Element.ScaleTo(1, 250);
                     break;
             }
         }

@@ -106,6 +106,10 @@ namespace SimpleMusicPlayer.Droid.Services
                 case ACTION_STOP_SERVICE:
                     Android.Util.Log.Info(TAG, "OnStartCommand: The service is stopping.");
 
+                    // Focus and the noisy receiver go first, as OnDestroy skips them once
+                    // isStarted is false.
+                    StopImplementation();
+
                     // Represents that the service stopped.
                     isStarted = false;
 
@@ -604,6 +608,9 @@ namespace SimpleMusicPlayer.Droid.Services
 
             // Clean instance of services.
             ClearInstances();
+
+            // The session made in OnCreate goes with the service.
+            mSession.Release();
 
             base.OnDestroy();
             Android.Util.Log.Info(TAG, "OnDestroy: The started service is shutting down.");

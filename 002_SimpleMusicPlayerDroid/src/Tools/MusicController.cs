@@ -185,7 +185,7 @@ namespace SimpleMusicPlayer.Droid.Tools
 
 		/// <summary>
 		/// After this, Play, Pause, Stop and SkipTo do nothing until PrepareAudio creates a new
-		/// player.
+		/// player, so the wake lock is dropped here.
 		/// </summary>
 		public void Release()
 		{				
@@ -195,6 +195,7 @@ namespace SimpleMusicPlayer.Droid.Tools
 				player.Release();
 				player = null;
 			}
+			SetWakeMode(false);
 		}
 
 		/// <summary>

@@ -213,8 +213,8 @@ namespace SimpleMusicPlayer.Droid.Tools
 		}
 
 		/// <summary>
-		/// The songs are rebuilt from the in-memory list. With an empty list, nothing is saved
-		/// here, because AddSongsToPlaylist returns before saving.
+		/// The songs are rebuilt from the in-memory list and saved, also when the list is empty
+		/// and AddSongsToPlaylist returns before saving.
 		/// </summary>
 		public void RefreshPlaylist ()
 		{
@@ -224,6 +224,7 @@ namespace SimpleMusicPlayer.Droid.Tools
 
 			Song[] songsArray = currentPlaylist.SongList.ToArray();
 			AddSongsToPlaylist(songsArray);
+			SaveDocument();
 		}
 
 		public void ClearPlaylist(String name)
