@@ -60,9 +60,10 @@ namespace com.renvetro.simplemusicplayer.Fragments
                     return;
             }
 
-            // The command travels as the intent action only, so the receiving service must match
-            // on these action strings.
-            var serviceIntent = new Intent(command);
+            // The command travels as the intent action, which the service matches on; the intent
+            // names the service, as Android 5 and later require for StartService.
+            var serviceIntent = new Intent(context, typeof(Services.MediaPlayerService));
+            serviceIntent.SetAction(command);
             context.StartService(serviceIntent);
         }
 
