@@ -72,7 +72,7 @@ namespace SimpleMusicPlayer.Droid.Helpers
             if (externalFilesDirs.Any())
             {
                 // An entry is null when its volume is unavailable, and then there is no SD card.
-                string path = externalFilesDirs.Length > 1 ? externalFilesDirs[1]?.AbsolutePath ?? string.Empty : string.Empty;
+                string path = externalFilesDirs.ElementAtOrDefault(1)?.AbsolutePath ?? string.Empty;
                 if (path != string.Empty)
                 {
                     // If "Android" is absent, IndexOf returns -1 and Substring gets -2, which

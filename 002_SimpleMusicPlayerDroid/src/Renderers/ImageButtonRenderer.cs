@@ -24,7 +24,7 @@ namespace SimpleMusicPlayer.Droid.Renderers
             if (e.NewElement != null)
             {
                 // Control is not null-checked before subscribing, so a missing native control
-                // throws here. A renderer handed a new element is already subscribed.
+                // throws here. A renderer handed a new element may be subscribed already.
                 Control.Touch -= Control_Touch;
                 Control.Touch += Control_Touch;
             }
