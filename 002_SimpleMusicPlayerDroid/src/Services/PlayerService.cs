@@ -77,7 +77,7 @@ namespace SimpleMusicPlayer.Droid.Services
         {
             // Before API 21 media button presses arrive as intents, so they are handed to the
             // session here. On newer releases the session receives them itself.
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 MediaButtonReceiver.HandleIntent(mSession, intent);
             }
@@ -218,8 +218,8 @@ namespace SimpleMusicPlayer.Droid.Services
             UpdateSessionMetaData();
 
             // Update the Notification on the TOP notification bar.
-            Notification novichok = CreateForegroundNotification();
-            StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, novichok);
+            Notification notification = CreateForegroundNotification();
+            StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, notification);
         }
 
         // StartForeground runs again so the notification shows the Play button.
@@ -240,8 +240,8 @@ namespace SimpleMusicPlayer.Droid.Services
             UpdateSessionMetaData();
             
             // Update the Notification on the TOP notification bar.
-            Notification novichok = CreateForegroundNotification();
-            StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, novichok);
+            Notification notification = CreateForegroundNotification();
+            StartForeground(SERVICE_RUNNING_NOTIFICATION_ID, notification);
             
 
             // Make the service remove from the foregroung.
