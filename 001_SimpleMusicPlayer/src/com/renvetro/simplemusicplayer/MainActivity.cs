@@ -862,7 +862,7 @@ namespace com.renvetro.simplemusicplayer
                 }
                 viewpager.Adapter.NotifyDataSetChanged();
 
-                ((MusicLibrary)myAdapter.fragments[1]).CurrentState = 0;
+                ((MusicLibrary)myAdapter.fragments[1]).CurrentState = MusicLibrary.SONG_STATE;
                 ((MusicLibrary)myAdapter.fragments[1]).updateButtonColors();
             }
             catch (Exception e)
@@ -910,7 +910,6 @@ namespace com.renvetro.simplemusicplayer
             try
             {
                 long seed = System.DateTime.Now.Ticks;
-                System.Random r = new System.Random((int)seed);
                 nowPlayingList.Clear();
                 // Fewer than 100 entries are shuffled as one array. Larger lists go through the
                 // chunked path below. An empty array adds nothing, leaving nowPlayingList empty.
